@@ -26,9 +26,8 @@ public class YeekGolf : BaseUnityPlugin
 
     private void YeekPlayerMassHook(On.MoreSlugcats.Yeek.orig_SetPlayerHoldingBodyMass orig, MoreSlugcats.Yeek self)
     {
-        // Assumes grabbedBy[0] exists and its grabber is a Player; a non-player grabber makes the
-        // cast null and throws.
-        if ((self.grabbedBy[0].grabber as Player).maulTimer > 0)
+        // Assumes grabbedBy[0] exists; a non-player grabber leaves the mass to orig.
+        if ((self.grabbedBy[0].grabber as Player)?.maulTimer > 0)
             self.SetStandardBodyMass();
         else orig(self);
     }
