@@ -41,7 +41,7 @@ public class YeekGolf : BaseUnityPlugin
             // Lands just after the "grabber isinst Player; brfalse" test, reusing that branch's
             // target so a positive maulTimer skips the same block a non-player grabber skips.
             // Throws if the pattern is absent.
-            c.GotoNext(MoveType.After, (c) => c.MatchLdfld<global::Creature.Grasp>("grabber"), (c) => c.MatchIsinst<Player>(), (c) => c.Match(OpCodes.Brfalse));
+            c.GotoNext(MoveType.After, (instr) => instr.MatchLdfld<global::Creature.Grasp>("grabber"), (instr) => instr.MatchIsinst<Player>(), (instr) => instr.Match(OpCodes.Brfalse));
             var label = c.Prev.Operand;
 
             c.Emit(OpCodes.Ldarg_0);
@@ -52,7 +52,7 @@ public class YeekGolf : BaseUnityPlugin
 
             // Second site differs by storing the cast player in local 0 first; the search
             // continues from the first insertion point.
-            c.GotoNext(MoveType.After, (c) => c.MatchLdfld<global::Creature.Grasp>("grabber"), (c) => c.MatchIsinst<Player>(), (c) => c.MatchStloc(0), (c) => c.MatchLdloc(0), (c) => c.Match(OpCodes.Brfalse));
+            c.GotoNext(MoveType.After, (instr) => instr.MatchLdfld<global::Creature.Grasp>("grabber"), (instr) => instr.MatchIsinst<Player>(), (instr) => instr.MatchStloc(0), (instr) => instr.MatchLdloc(0), (instr) => instr.Match(OpCodes.Brfalse));
             label = c.Prev.Operand;
 
             c.Emit(OpCodes.Ldarg_0);
