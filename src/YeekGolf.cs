@@ -59,11 +59,11 @@ public class YeekGolf : BaseUnityPlugin
             c.EmitDelegate((global::MoreSlugcats.Yeek self) => (self.grabbedBy[0].grabber as Player).maulTimer > 0);
             c.Emit(OpCodes.Brtrue, label);
         }
-        catch (System.Exception arg)
+        catch (System.Exception ex)
         {
             // Any failed match is logged, leaving Update unpatched or half patched, instead of
             // stopping load.
-            Logger.LogError(arg);
+            Logger.LogError(ex);
         }
     }
 }
